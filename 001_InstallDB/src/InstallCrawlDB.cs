@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Configuration.Install;
+using System.Collections;
+using System.ComponentModel;
+using System.IO;
+using System.Windows.Forms;
+namespace InstallDB
+{
+    /// <summary>
+    /// The installer host discovers this class through RunInstaller(true) and calls Install and
+    /// Uninstall with the custom action parameters targetdir, dbname, server, user and pwd.
+    /// </summary>
+    [RunInstaller(true)]
+    public class InstallCrawlDB : Installer
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        public InstallCrawlDB()
+        {
+            InitializeComponent();
+        }
+
+        //安装
+        public override  void  Install(  IDictionary  savedState)
+        {
+            base.Install(savedState);
+            // When InstallDB returns false, Uninstall only deletes the script; execution then
+            // falls through to the same delete below.
+            bool curbs = InstallDB();
+            //删除掉文件
+            if (!curbs)
+            {
+                Uninstall(savedState);
+            }
+            string sPath, sPath2;
+            // targetdir is normalized to end in a backslash before file names are appended; the
+            // same step is repeated wherever this path is used.
+            sPath = Context.Parameters["targetdir"].ToString();
+
+            if (!sPath.EndsWith("\\"))
+                sPath = sPath + "\\";
+
+            sPath2 = string.Format("{0}crawldbinst.sql", sPath);
+
+            System.IO.FileInfo fi = new System.IO.FileInfo(sPath2);
+
+            if (!fi.Exists)
+            {
+                return;
+            }
+            fi.Delete();
+            
+        }
+        //卸载
+        public override  void  Uninstall(  IDictionary  savedState)
+        {
+            base.Uninstall(savedState);
+            //获取目录
+            string sPath = Context.Parameters["targetdir"].ToString();          
+
+            if (!sPath.EndsWith("\\"))
+                sPath = sPath + "\\";
+
+            string sPath2 = string.Format("{0}crawldbinst.sql", sPath);
+
+            System.IO.FileInfo fi = new System.IO.FileInfo(sPath2);
+            
+            if (!fi.Exists)
+            {
+                return;
+            }
+            fi.Delete();
+            
+        }
+
+        //安装数据库
+        private bool InstallDB()
+        {
+            //编写sql脚本
+            try
+            {
+                String sPath = "";
+                sPath = Context.Parameters["targetdir"].ToString();
+                if (!sPath.EndsWith("\\"))
+                    sPath = sPath + "\\";
+
+                String sqlPath = string.Format("{0}crawldbinst.sql", sPath);
+
+                //创建脚本
+                CreateSql(sqlPath);
+
+                System.Diagnostics.Process sc = new System.Diagnostics.Process();
+                sc.StartInfo.FileName =  "osql.exe";
+                sc.StartInfo.Arguments = string.Format(" -U {0} -P {1} -S {2} -i {3}", QuoteArgument(Context.Parameters["user"].ToString()), QuoteArgument(Context.Parameters["pwd"].ToString()), QuoteArgument(Context.Parameters["server"].ToString()), QuoteArgument(sqlPath));
+                sc.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+
+
+
+                sc.Start();
+                // osql runs hidden, and only a failure to start or to wait throws; a script error
+                // inside osql still counts as success.
+                sc.WaitForExit();
+                sc.Close();
+
+                // The script is deleted right after use because it was generated from the entered
+                // database name and install path.
+                System.IO.FileInfo fi = new System.IO.FileInfo(sqlPath);
+                if (fi.Exists)
+                {
+                    fi.Delete();
+                }
+
+                return true;
+            }
+            catch( Exception e)
+            {
+                MessageBox.Show(e.ToString());
+                return false; 
+            }
+
+
+        }
+
+        private static string QuoteArgument(string value)
+        {
+            // Doubles any backslashes before a quote and escapes the quote, so a value such as a"b
+            // reaches osql as the single argument a\"b.
+            string escaped = Regex.Replace(value, "(\\\\*)\"", "$1$1\\\"");
+            // A trailing backslash is doubled so it does not escape the closing quote added next;
+            // C:\dir\ becomes "C:\dir\\".
+            escaped = Regex.Replace(escaped, "(\\\\+)$", "$1$1");
+            return "\"" + escaped + "\"";
+        }
+
+        //创建脚本
+        private void CreateSql(String paths)
+        {
+            StreamWriter STR;
+
+            string dbName = string.Format("{0}", Context.Parameters["dbname"].ToString());
+            string DBPath = Context.Parameters["targetdir"].ToString();
+            if (!DBPath.EndsWith("\\"))
+                DBPath = DBPath + "\\";
+
+            // The name goes into the script twice: once inside a '...' string literal, where a
+            // single quote is doubled, and once as a [...] identifier, where a ] is doubled.
+            string dbNameLiteral = dbName.Replace("'", "''");
+            string dbNameIdent = "[" + dbName.Replace("]", "]]") + "]";
+            string DBPathLiteral = DBPath.Replace("'", "''");
+
+            try
+            {
+
+                StringBuilder sb = new StringBuilder();
+                sb.Append("use master \r\n");
+                sb.Append("\r\n");
+                sb.Append("if exists (select * from sysdatabases where name='" + dbNameLiteral + "') \r\n");
+                sb.Append(" BEGIN \r\n");
+                sb.Append(" drop database " + dbNameIdent + "\r\n");
+                sb.Append(" END\r\n");
+                sb.Append("\r\n");
+                sb.Append("\r\n");
+                sb.Append("if not exists (select * from sysdatabases where name='" + dbNameLiteral + "') \r\n");
+                sb.Append(" BEGIN \r\n");
+                sb.Append(" create database " + dbNameIdent + "\r\n");
+                sb.Append(" END\r\n");
+                sb.Append("\r\n");
+                // When DBdisk already exists it is dropped and not re-added, so the restore below
+                // reads the file path named in FROM DISK directly.
+                sb.Append("if exists (select * from sysdevices where name='DBdisk') \r\n");
+                sb.Append(" BEGIN \r\n");
+                sb.Append(" EXEC sp_dropdevice 'DBdisk' \r\n");
+                sb.Append(" END \r\n");
+                sb.Append("Else \r\n");
+                sb.Append(" BEGIN \r\n");
+                sb.Append(" EXEC sp_addumpdevice 'disk','DBdisk', '" + DBPathLiteral + "CrawlConfigDB.dat' \r\n");
+                sb.Append(" END \r\n");
+                sb.Append("\r\n");
+                sb.Append("restore database " + dbNameIdent + " \r\n");
+                sb.Append("from disk='" + DBPathLiteral + "CrawlConfigDB.dat'\r\n");
+                // WITH REPLACE lets the restore overwrite the empty database created just above.
+                sb.Append("with replace");
+
+                STR = new StreamWriter(paths);
+                STR.Write(sb.ToString());
+                STR.Close();
+
+
+
+                sb = new StringBuilder();
+
+
+                sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+                sb.Append("<root>");
+                // Each value is XML-escaped because the connection string sits inside an
+                // attribute; a & in the password is written as &amp;.
+                sb.Append("<server type=\"dest\" " + "cnnstring=\"server=" + System.Security.SecurityElement.Escape(Context.Parameters["server"].ToString()) + ";database=" + System.Security.SecurityElement.Escape(dbName) + ";user id=" + System.Security.SecurityElement.Escape(Context.Parameters["user"].ToString()) + ";password=" + System.Security.SecurityElement.Escape(Context.Parameters["pwd"].ToString()) + ";Pooling=true;Max Pool Size=500;" + "\">");
+                sb.Append("</server>");
+                sb.Append("</root>");
+
+                // The settings file goes into the Windows system directory and not into targetdir,
+                // so it is not removed when the install folder is deleted.
+                STR = new StreamWriter(Environment.SystemDirectory + "\\crawlconfig.xml");
+                STR.Write(sb.ToString());
+                STR.Close();
+            }
+            catch { }
+           
+            
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            components = new System.ComponentModel.Container();
+        }
+    }
+}

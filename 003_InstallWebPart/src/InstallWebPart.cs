@@ -1,0 +1,374 @@
+using System;
+using System.ComponentModel;
+using System.Configuration.Install;
+using System.Windows.Forms;
+using System.Collections;
+using System.Xml;
+using System.Diagnostics;
+using System.IO;
+
+namespace InstallWebPart
+{
+
+	#region InstallWebPart class
+    
+	/// <summary>
+	/// Summary description for InstallWebPart.
+	/// </summary>
+	[RunInstaller(true)]
+	public class InstallWebPart : System.Configuration.Install.Installer
+	{
+		/// <summary> 
+		/// Required designer variable.
+		/// </summary>
+		private System.ComponentModel.IContainer components = null;
+
+		#region Constructor
+		public InstallWebPart()
+		{
+			// This call is required by the Designer.
+			InitializeComponent();
+		}
+		#endregion
+
+		#region Install method
+		/// <summary>
+		/// Installs the web part assembly and registers Web Part stuff
+		/// </summary>
+		/// <param name="savedState"></param>
+		public override void Install(IDictionary savedState)
+		{
+			// The base call runs first so the standard install state is recorded before the
+			// package is added.
+			base.Install(savedState);
+
+			//First make sure that the add of the web part happens successfully --
+			//if it does not rollback the installation process to get going again
+			if (!InstallCrawlNetWebPart())
+			{
+				// Removing the package here does not restore the config file from its .bak, and
+				// the failure is not rethrown, so the installer still reports success.
+				Uninstall(savedState);
+			}
+		}
+		#endregion
+		#region Uninstall method
+		/// <summary>
+		/// This method is responsible for performing any actions that need to be taken in order to uninstall the web part
+		/// </summary>
+		/// <param name="savedState"></param>
+		public override void Uninstall(IDictionary savedState)
+		{
+			//call base
+			base.Uninstall(savedState);
+
+			//get target dir
+			string targetDir = Context.Parameters["targetdir"].ToString();
+
+			//see if path ends in slash
+			if(!targetDir.EndsWith("\\")) targetDir += "\\";
+
+			//get a process
+			Process p = new Process();
+
+			//tell that sum bitch to call STSADM.EXE
+			p.StartInfo.FileName = targetDir + "STSADM.EXE";
+
+			//pass the commands needed to remove the web part pack
+			p.StartInfo.Arguments = " -o deletewppack " +
+				" -name crawlwebpart.cab";
+
+			//masquerade
+			p.StartInfo.WindowStyle=ProcessWindowStyle.Hidden;
+			//run it
+			p.Start();
+
+			//wait for it to finish
+			p.WaitForExit();
+				
+			p.Close();
+
+		}
+
+		#endregion
+		#region InstallCrawlNetWebPart method
+		/// <summary>
+		/// Returns false instead of throwing so Install can remove the package; any failure after
+		/// the package is added leaves earlier steps in place, including a partly written config
+		/// only if the save itself failed.
+		/// </summary>
+		private bool InstallCrawlNetWebPart()
+		{
+			//scrap up a shell and do this shit, lastly add row to wss_minimaltrust.config
+			try
+			{
+				//figure out where we will want to add a reference
+				string targetDir = Context.Parameters["targetdir"].ToString();
+
+				//see if path ends in slash
+				if(!targetDir.EndsWith("\\")) targetDir += "\\";
+
+				//create a process
+				Process p = new Process();
+				//tell it what executable to kick off
+				p.StartInfo.FileName = targetDir + "STSADM.EXE";
+				//set STSADM.EXE commands necessary to add the web part pack --give it the path that it needs
+				p.StartInfo.Arguments = String.Format(" -o addwppack "
+					+ " -filename \"{0}crawlwebpart.cab\"", targetDir);
+					
+				//masquerade
+				p.StartInfo.WindowStyle=ProcessWindowStyle.Hidden;
+				//do it, bitch
+				p.Start();
+
+				//wait for it to finish
+				p.WaitForExit();
+				
+				// The exit code of STSADM.EXE is never read, so a failed addwppack is not detected
+				// here and the config changes still go ahead.
+				p.Close();
+                
+				//Open WSS_MinimalTrust.config
+				XmlDocument xmld = new XmlDocument();
+				// Leaving the resolver unset means no DTD or external entity referenced by the
+				// config file is fetched while loading it.
+				xmld.XmlResolver = null;
+				XmlNode xmlnode;
+				XmlElement xmlelem;
+				XmlAttribute xmlatt;
+
+				// ProgramFiles points to the folder matching the bitness of this process, so a
+				// 32-bit installer on a 64-bit machine resolves the x86 folder rather than the one
+				// holding the server's config.
+				string progFiles = System.Environment.GetEnvironmentVariable("ProgramFiles");
+
+				xmld.Load(progFiles + "\\Common Files\\Microsoft Shared\\web server extensions\\12\\CONFIG\\wss_minimaltrust.config");
+				xmld.Save(progFiles + "\\Common Files\\Microsoft Shared\\web server extensions\\12\\CONFIG\\wss_minimaltrust.config" + ".bak");
+
+				// The copy is taken before any permission is added, so the .bak always holds the
+				// file as it was before this run; running the installer again overwrites it with
+				// the already-modified version.
+				xmlnode = xmld.SelectSingleNode("//SecurityClass[@Name='SqlClientPermission']");	
+				
+				if(xmlnode == null)
+				{
+
+					// A SecurityClass entry maps the short class name used by IPermission elements
+					// below to its full type name, so these entries must exist before the
+					// IPermission entries can be resolved.
+					xmlelem = xmld.CreateElement("SecurityClass");
+					xmlatt = xmld.CreateAttribute("Name");
+					xmlatt.Value = "SqlClientPermission";
+					xmlelem.Attributes.Append(xmlatt);
+
+					xmlatt = xmld.CreateAttribute("Description");
+					xmlatt.Value = "System.Data.SqlClient.SqlClientPermission, System.Data, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089";
+					xmlelem.Attributes.Append(xmlatt);
+					xmld.SelectSingleNode("//SecurityClasses").AppendChild(xmlelem);
+				} 
+				else
+				{
+					xmlnode = null;
+				}
+
+				xmlnode = xmld.SelectSingleNode("//SecurityClass[@Name='FileIOPermission']");	
+				
+				if(xmlnode == null)
+				{
+
+					xmlelem = xmld.CreateElement("SecurityClass");
+					xmlatt = xmld.CreateAttribute("Name");
+					xmlatt.Value = "FileIOPermission";
+					xmlelem.Attributes.Append(xmlatt);
+
+					xmlatt = xmld.CreateAttribute("Description");
+					xmlatt.Value = "System.Security.Permissions.FileIOPermission, mscorlib, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089";
+					xmlelem.Attributes.Append(xmlatt);
+					xmld.SelectSingleNode("//SecurityClasses").AppendChild(xmlelem);
+				} 
+				else
+				{
+					xmlnode = null;
+				}
+
+				xmlnode = xmld.SelectSingleNode("//SecurityClass[@Name='SharePointPermission']");	
+				
+				if(xmlnode == null)
+				{
+
+					xmlelem = xmld.CreateElement("SecurityClass");
+					xmlatt = xmld.CreateAttribute("Name");
+					xmlatt.Value = "SharePointPermission";
+					xmlelem.Attributes.Append(xmlatt);
+
+					xmlatt = xmld.CreateAttribute("Description");
+					xmlatt.Value = "Microsoft.SharePoint.Security.SharePointPermission, Microsoft.SharePoint.Security, Version=12.0.0.0, Culture=neutral, PublicKeyToken=71e9bce111e9429c";
+					xmlelem.Attributes.Append(xmlatt);
+					xmld.SelectSingleNode("//SecurityClasses").AppendChild(xmlelem);
+				} 
+				else
+				{
+					xmlnode = null;
+				}
+
+				// Each permission is added only when no IPermission of that class exists in any
+				// named permission set, so a class already granted in another set is not added to
+				// SPRestricted and repeated installs add no duplicates.
+				xmlnode = xmld.SelectSingleNode("//NamedPermissionSets/PermissionSet/IPermission[@class='SqlClientPermission']");	
+				
+				if(xmlnode == null)
+				{
+
+					xmlelem = xmld.CreateElement("IPermission");
+					xmlatt = xmld.CreateAttribute("class");
+					xmlatt.Value = "SqlClientPermission";
+					xmlelem.Attributes.Append(xmlatt);
+
+					xmlatt = xmld.CreateAttribute("version");
+					xmlatt.Value = "1";
+					xmlelem.Attributes.Append(xmlatt);
+
+					xmlatt = xmld.CreateAttribute("Unrestricted");
+					xmlatt.Value = "True";
+					xmlelem.Attributes.Append(xmlatt);
+
+					// SelectSingleNode returns null when the file has no SPRestricted set, and the
+					// resulting exception is caught below, so Install then falls back to
+					// uninstalling the package.
+					xmld.SelectSingleNode("//NamedPermissionSets/PermissionSet[@Name='SPRestricted']").AppendChild(xmlelem);
+				} 
+				else
+				{
+					xmlnode = null;
+				}
+
+				xmlnode = xmld.SelectSingleNode("//NamedPermissionSets/PermissionSet/IPermission[@class='SharePointPermission']");	
+				
+				if(xmlnode == null)
+				{
+
+					xmlelem = xmld.CreateElement("IPermission");
+					xmlatt = xmld.CreateAttribute("class");
+					xmlatt.Value = "SharePointPermission";
+					xmlelem.Attributes.Append(xmlatt);
+
+					xmlatt = xmld.CreateAttribute("version");
+					xmlatt.Value = "1";
+					xmlelem.Attributes.Append(xmlatt);
+
+					xmlatt = xmld.CreateAttribute("ObjectModel");
+					xmlatt.Value = "True";
+					xmlelem.Attributes.Append(xmlatt);
+
+					xmld.SelectSingleNode("//NamedPermissionSets/PermissionSet[@Name='SPRestricted']").AppendChild(xmlelem);
+				} 
+				else
+				{
+					xmlnode = null;
+				}
+
+				xmlnode = xmld.SelectSingleNode("//NamedPermissionSets/PermissionSet/IPermission[@class='FileIOPermission']");	
+				
+				if(xmlnode == null)
+				{
+
+					xmlelem = xmld.CreateElement("IPermission");
+					xmlatt = xmld.CreateAttribute("class");
+					xmlatt.Value = "FileIOPermission";
+					xmlelem.Attributes.Append(xmlatt);
+
+					xmlatt = xmld.CreateAttribute("version");
+					xmlatt.Value = "1";
+					xmlelem.Attributes.Append(xmlatt);
+
+					xmlatt = xmld.CreateAttribute("Unrestricted");
+					xmlatt.Value = "True";
+					xmlelem.Attributes.Append(xmlatt);
+
+					xmld.SelectSingleNode("//NamedPermissionSets/PermissionSet[@Name='SPRestricted']").AppendChild(xmlelem);
+				} 
+				else
+				{
+					xmlnode = null;
+				}
+			
+				//save will popup a "Access to the path 'wss_minimaltrust.config' is denied" unless app is run in administrator mode.
+				xmld.Save(progFiles + "\\Common Files\\Microsoft Shared\\web server extensions\\12\\CONFIG\\wss_minimaltrust.config");
+
+				// Pages are copied only after the config is saved, so a save failure leaves the
+				// layouts folder untouched.
+				CopyFiles(targetDir + "ConfigPages", progFiles + "\\Common Files\\Microsoft Shared\\web server extensions\\12\\TEMPLATE\\LAYOUTS" );
+				return true;
+			}
+
+			catch(Exception any)
+			{
+				// The message box blocks the installer until dismissed, which stalls an unattended
+				// install.
+				MessageBox.Show(any.ToString());
+				return false;
+			}
+
+		}
+		/// <summary>
+		/// Copies a folder tree recursively, overwriting existing files; a missing source folder is
+		/// silently skipped, though the target folder is still created first.
+		/// </summary>
+		private void CopyFiles(string varFromDirectory, string varToDirectory)
+		{
+			Directory.CreateDirectory(varToDirectory);
+			if(!Directory.Exists(varFromDirectory)) return;
+
+			string[] directories = Directory.GetDirectories(varFromDirectory);
+			if(directories.Length > 0)
+			{
+				foreach(string d in directories)
+				{
+					// The substring keeps the leading backslash, so for d = "C:\a\ConfigPages\img"
+					// the target becomes varToDirectory + "\img".
+					CopyFiles(d, varToDirectory + d.Substring(d.LastIndexOf("\\")));
+				}
+			}
+			string[] files = Directory.GetFiles(varFromDirectory);
+			if(files.Length > 0)
+			{
+				foreach(string f in files)
+				{
+					File.Copy( f, varToDirectory + f.Substring(f.LastIndexOf("\\")), true );
+				}
+			}
+		}
+		#endregion InstallCrawlNetWebPart
+
+		#region Component Designer generated code
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			components = new System.ComponentModel.Container();
+		}
+		#endregion
+
+		#region dispose
+		/// <summary> 
+		/// Clean up any resources being used.
+		/// </summary>
+		protected override void Dispose( bool disposing )
+		{
+			if( disposing )
+			{
+				if(components != null)
+				{
+					components.Dispose();
+				}
+			}
+			base.Dispose( disposing );
+		}
+		#endregion
+		#endregion InstallWebPart Class
+    
+	}
+
+}
