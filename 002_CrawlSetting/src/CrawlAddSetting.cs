@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebPartPages;
 using System.Xml.Serialization;
 

@@ -7,8 +7,6 @@ using System.Xml.Serialization;
 using System.Data;
 using System.Data.SqlClient;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.WebControls;
 
@@ -67,7 +65,7 @@ namespace CrawlSetting
         public CrawlEditSetting()
         {
             string configFile = Environment.SystemDirectory;
-            connectionStr = CrawlSetting.Utility.GetParameterString(configFile, @"//server[@type=""dest""]", "cnnstring");
+            connectionStr = Utility.GetParameterString(configFile, @"//server[@type=""dest""]", "cnnstring");
             this.Connection = new SqlConnection(connectionStr);
             ChromeType = PartChromeType.None;
         }
