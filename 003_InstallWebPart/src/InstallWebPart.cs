@@ -324,9 +324,9 @@ namespace InstallWebPart
 			{
 				foreach(string d in directories)
 				{
-					// The substring keeps the leading backslash, so for d = "C:\a\ConfigPages\img"
+					// The substring keeps the leading separator, so for d = "C:\a\ConfigPages\img"
 					// the target becomes varToDirectory + "\img".
-					CopyFiles(d, varToDirectory + d.Substring(d.LastIndexOf("\\")));
+					CopyFiles(d, varToDirectory + d.Substring(d.LastIndexOf(Path.DirectorySeparatorChar)));
 				}
 			}
 			string[] files = Directory.GetFiles(varFromDirectory);
@@ -334,7 +334,7 @@ namespace InstallWebPart
 			{
 				foreach(string f in files)
 				{
-					File.Copy( f, varToDirectory + f.Substring(f.LastIndexOf("\\")), true );
+					File.Copy( f, varToDirectory + f.Substring(f.LastIndexOf(Path.DirectorySeparatorChar)), true );
 				}
 			}
 		}

@@ -1,0 +1,114 @@
+using System;
+using System.Collections;
+using System.Configuration.Install;
+using System.Data.SqlClient;
+using System.IO;
+using System.Xml;
+using CrawlSetting;
+using InstallDB;
+using Xunit;
+
+namespace CrawlTests
+{
+    /// <summary>
+    /// The two custom actions, called as the installer host calls them.
+    /// </summary>
+    public class InstallerTests
+    {
+        private static readonly string ConfigFile = Environment.SystemDirectory + "\\crawlconfig.xml";
+        private static readonly string TrustFile = "\\Common Files\\Microsoft Shared\\web server extensions\\12\\CONFIG\\wss_minimaltrust.config";
+
+        private static T Installer<T>(string package, params string[] parameters) where T : Installer, new()
+        {
+            T installer = new T();
+            installer.Context = new InstallContext();
+            installer.Context.Parameters["targetdir"] = package + "/";
+            for (int i = 0; i < parameters.Length; i += 2)
+            {
+                installer.Context.Parameters[parameters[i]] = parameters[i + 1];
+            }
+            return installer;
+        }
+
+        [Fact]
+        public void InstallCrawlDB_RestoresDatabaseAndWritesConfig()
+        {
+            string package = Host.FreshPackage();
+            string startConfig = File.ReadAllText(ConfigFile);
+            try
+            {
+                Installer<InstallCrawlDB>(package, "dbname", "Crawl'Test]DB", "server", "127.0.0.1", "user", "sa", "pwd", "p&w\"d\\").Install(new Hashtable());
+
+                Assert.Contains("database=Crawl&apos;Test]DB;user id=sa;password=p&amp;w&quot;d\\;", File.ReadAllText(ConfigFile));
+                string connection = Utility.GetParameterString(Environment.SystemDirectory, "//server[@type=\"dest\"]", "cnnstring");
+                Assert.Equal("server=127.0.0.1;database=Crawl'Test]DB;user id=sa;password=p&w\"d\\;Pooling=true;Max Pool Size=500;", connection);
+                using (SqlConnection database = new SqlConnection(connection))
+                {
+                    database.Open();
+                    foreach (string table in new string[] { "Config", "CrawlTask", "links" })
+                    {
+                        Assert.Equal(0L, new SqlCommand("select count(*) from " + table, database).ExecuteScalar());
+                    }
+                }
+                Assert.False(File.Exists(Path.Combine(package, "crawldbinst.sql")));
+            }
+            finally
+            {
+                File.WriteAllText(ConfigFile, startConfig);
+            }
+        }
+
+        [Fact]
+        public void InstallCrawlDB_UninstallRemovesLeftoverScript()
+        {
+            string package = Host.FreshPackage();
+            File.WriteAllText(Path.Combine(package, "crawldbinst.sql"), "use master");
+
+            Installer<InstallCrawlDB>(package).Uninstall(new Hashtable());
+
+            Assert.False(File.Exists(Path.Combine(package, "crawldbinst.sql")));
+        }
+
+        [Fact]
+        public void InstallWebPart_AddsPackTrustAndPagesOnce()
+        {
+            string package = Host.FreshPackage();
+            string programFiles = Host.FreshProgramFiles();
+            Environment.SetEnvironmentVariable("ProgramFiles", programFiles);
+            XmlDocument original = new XmlDocument();
+            original.Load(programFiles + TrustFile);
+
+            Installer<InstallWebPart.InstallWebPart>(package).Install(new Hashtable());
+            XmlDocument backup = new XmlDocument();
+            backup.Load(programFiles + TrustFile + ".bak");
+            Assert.Equal(original.OuterXml, backup.OuterXml);
+            Installer<InstallWebPart.InstallWebPart>(package).Install(new Hashtable());
+
+            Assert.True(File.Exists(Path.Combine(package, "wppacks", "crawlwebpart.cab")));
+            XmlDocument trust = new XmlDocument();
+            trust.Load(programFiles + TrustFile);
+            foreach (string name in new string[] { "SqlClientPermission", "FileIOPermission", "SharePointPermission" })
+            {
+                Assert.Equal(1, trust.SelectNodes("//SecurityClasses/SecurityClass[@Name='" + name + "']").Count);
+                Assert.Equal(1, trust.SelectNodes("//PermissionSet[@Name='SPRestricted']/IPermission[@class='" + name + "']").Count);
+            }
+            string layouts = programFiles + "/Common Files/Microsoft Shared/web server extensions/12/TEMPLATE/LAYOUTS/";
+            foreach (string page in new string[] { "CrawlConfig.aspx", "CrawlConfigAdd.aspx", "CrawlConfigEdit.aspx", "CrawledLog.aspx" })
+            {
+                Assert.True(File.Exists(layouts + page), page);
+            }
+        }
+
+        [Fact]
+        public void InstallWebPart_UninstallRemovesPack()
+        {
+            string package = Host.FreshPackage();
+            Environment.SetEnvironmentVariable("ProgramFiles", Host.FreshProgramFiles());
+            Installer<InstallWebPart.InstallWebPart>(package).Install(new Hashtable());
+
+            Installer<InstallWebPart.InstallWebPart>(package).Uninstall(new Hashtable());
+
+            Assert.False(File.Exists(Path.Combine(package, "wppacks", "crawlwebpart.cab")));
+        }
+    }
+}
