@@ -228,7 +228,7 @@ namespace CrawlSetting
             command.Parameters.AddWithValue("@AjaxInterval", this.tbAjaxInterval.Text);
             command.Parameters.AddWithValue("@Level", this.tbCrawlLevel.Text);
             command.Parameters.AddWithValue("@SaveStyle", this.ddSaveStyle.SelectedValue.ToString());
-            command.Parameters.AddWithValue("@DisableLinks", this.tbDisableLinks.Text);
+            command.Parameters.AddWithValue("@DisableLinks", this.tbDisableLinks.Text.Replace("\r\n", "#####"));
             command.Parameters.AddWithValue("@SPSCrawlCacheFolder", this.tbSPSCrawlCacheFolder.Text);
             command.Parameters.AddWithValue("@ID", strID ?? "");
             command.ExecuteNonQuery();
