@@ -18,7 +18,7 @@ namespace CrawlTests
         private static readonly string ConfigFile = Environment.SystemDirectory + "\\crawlconfig.xml";
         private static readonly string TrustFile = "\\Common Files\\Microsoft Shared\\web server extensions\\12\\CONFIG\\wss_minimaltrust.config";
 
-        private static T Installer<T>(string package, params string[] parameters) where T : Installer, new()
+        private static T Create<T>(string package, params string[] parameters) where T : Installer, new()
         {
             T installer = new T();
             installer.Context = new InstallContext();
@@ -37,7 +37,7 @@ namespace CrawlTests
             string startConfig = File.ReadAllText(ConfigFile);
             try
             {
-                Installer<InstallCrawlDB>(package, "dbname", "Crawl'Test]DB", "server", "127.0.0.1", "user", "sa", "pwd", "p&w\"d\\").Install(new Hashtable());
+                Create<InstallCrawlDB>(package, "dbname", "Crawl'Test]DB", "server", "127.0.0.1", "user", "sa", "pwd", "p&w\"d\\").Install(new Hashtable());
 
                 Assert.Contains("database=Crawl&apos;Test]DB;user id=sa;password=p&amp;w&quot;d\\;", File.ReadAllText(ConfigFile));
                 string connection = Utility.GetParameterString(Environment.SystemDirectory, "//server[@type=\"dest\"]", "cnnstring");
@@ -64,7 +64,7 @@ namespace CrawlTests
             string package = Host.FreshPackage();
             File.WriteAllText(Path.Combine(package, "crawldbinst.sql"), "use master");
 
-            Installer<InstallCrawlDB>(package).Uninstall(new Hashtable());
+            Create<InstallCrawlDB>(package).Uninstall(new Hashtable());
 
             Assert.False(File.Exists(Path.Combine(package, "crawldbinst.sql")));
         }
@@ -78,11 +78,11 @@ namespace CrawlTests
             XmlDocument original = new XmlDocument();
             original.Load(programFiles + TrustFile);
 
-            Installer<InstallWebPart.InstallWebPart>(package).Install(new Hashtable());
+            Create<InstallWebPart.InstallWebPart>(package).Install(new Hashtable());
             XmlDocument backup = new XmlDocument();
             backup.Load(programFiles + TrustFile + ".bak");
             Assert.Equal(original.OuterXml, backup.OuterXml);
-            Installer<InstallWebPart.InstallWebPart>(package).Install(new Hashtable());
+            Create<InstallWebPart.InstallWebPart>(package).Install(new Hashtable());
 
             Assert.True(File.Exists(Path.Combine(package, "wppacks", "crawlwebpart.cab")));
             XmlDocument trust = new XmlDocument();
@@ -104,9 +104,9 @@ namespace CrawlTests
         {
             string package = Host.FreshPackage();
             Environment.SetEnvironmentVariable("ProgramFiles", Host.FreshProgramFiles());
-            Installer<InstallWebPart.InstallWebPart>(package).Install(new Hashtable());
+            Create<InstallWebPart.InstallWebPart>(package).Install(new Hashtable());
 
-            Installer<InstallWebPart.InstallWebPart>(package).Uninstall(new Hashtable());
+            Create<InstallWebPart.InstallWebPart>(package).Uninstall(new Hashtable());
 
             Assert.False(File.Exists(Path.Combine(package, "wppacks", "crawlwebpart.cab")));
         }

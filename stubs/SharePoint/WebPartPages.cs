@@ -12,7 +12,6 @@ namespace Microsoft.SharePoint.WebPartPages
     /// </summary>
     public enum Storage
     {
-        None,
         Personal,
         Shared
     }
@@ -22,10 +21,7 @@ namespace Microsoft.SharePoint.WebPartPages
     {
         public WebPartStorageAttribute(Storage storage)
         {
-            Storage = storage;
         }
-
-        public Storage Storage { get; private set; }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
@@ -33,10 +29,7 @@ namespace Microsoft.SharePoint.WebPartPages
     {
         public FriendlyNameAttribute(string friendlyName)
         {
-            FriendlyName = friendlyName;
         }
-
-        public string FriendlyName { get; private set; }
     }
 
     /// <summary>
@@ -46,13 +39,7 @@ namespace Microsoft.SharePoint.WebPartPages
     /// </summary>
     public class WebPart : Panel, INamingContainer
     {
-        private PartChromeType chromeType = PartChromeType.Default;
-
-        public PartChromeType ChromeType
-        {
-            get { return chromeType; }
-            set { chromeType = value; }
-        }
+        public PartChromeType ChromeType { get; set; }
 
         protected override void Render(HtmlTextWriter writer)
         {

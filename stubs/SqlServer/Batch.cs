@@ -156,7 +156,7 @@ namespace SqlServer
         {
             if (string.Equals(procedure, "sp_addumpdevice", StringComparison.OrdinalIgnoreCase) && arguments.Count == 3)
             {
-                session.Catalog.AddDumpDevice(arguments[0], arguments[1], arguments[2]);
+                session.Catalog.AddDumpDevice(arguments[1], arguments[2]);
             }
             else if (string.Equals(procedure, "sp_dropdevice", StringComparison.OrdinalIgnoreCase) && arguments.Count == 1)
             {

@@ -88,7 +88,7 @@ namespace SqlServer
             }
         }
 
-        public void AddDumpDevice(string type, string name, string path)
+        public void AddDumpDevice(string name, string path)
         {
             lock (changeLock)
             {

@@ -294,7 +294,7 @@ namespace SqlServer
             {
                 new Batch(this, sql, parameters).Run();
             }
-            catch (Exception e) when (e is SqlError || e is SqliteException)
+            catch (Exception e)
             {
                 WriteError(e);
                 WriteDone(finalToken, DoneError, 0, 0);
