@@ -69,13 +69,7 @@ namespace CrawlTests
             Dictionary<string, string> typed = Typed("added job", "1", "a.htm\r\nb.htm");
 
             Assert.Equal("/CrawlConfig.aspx", PostForm(url, typed, "Save"));
-            DataRow job = Rows("select * from Config where ConfigName=@value", "added job").Rows[0];
-            typed["DisableLinks"] = "a.htm#####b.htm";
-            foreach (KeyValuePair<string, string> field in typed)
-            {
-                Assert.Equal(field.Value, job[field.Key].ToString());
-            }
-            Assert.Equal("0 Idle", State(job["ID"]));
+            AssertSaved(Rows("select * from Config where ConfigName=@value", "added job").Rows[0], typed, "a.htm#####b.htm");
 
             typed["ConfigName"] = "cancelled job";
             Assert.Equal("/CrawlConfig.aspx", PostForm(url, typed, "Cancel"));
@@ -100,13 +94,7 @@ namespace CrawlTests
 
             Dictionary<string, string> typed = Typed("saved edit", "0", "c.htm\r\nd.htm");
             Assert.Equal("/CrawlConfig.aspx", PostForm(url, typed, "Save"));
-            job = Rows("select * from Config where ID=@value", id).Rows[0];
-            typed["DisableLinks"] = "c.htm#####d.htm";
-            foreach (KeyValuePair<string, string> field in typed)
-            {
-                Assert.Equal(field.Value, job[field.Key].ToString());
-            }
-            Assert.Equal("0 Idle", State(id));
+            AssertSaved(Rows("select * from Config where ID=@value", id).Rows[0], typed, "c.htm#####d.htm");
             Assert.Equal("untouched job", Rows("select * from Config where ID=@value", other).Rows[0]["ConfigName"]);
         }
 
@@ -146,6 +134,19 @@ namespace CrawlTests
                 typed[FormFields[i]] = values[i];
             }
             return typed;
+        }
+
+        /// <summary>
+        /// The job's row holds each typed value, the links as stored, and the job is Idle.
+        /// </summary>
+        private static void AssertSaved(DataRow job, Dictionary<string, string> typed, string storedLinks)
+        {
+            typed["DisableLinks"] = storedLinks;
+            foreach (KeyValuePair<string, string> field in typed)
+            {
+                Assert.Equal(field.Value, job[field.Key].ToString());
+            }
+            Assert.Equal("0 Idle", job["StateID"] + " " + job["StateName"]);
         }
 
         /// <summary>
