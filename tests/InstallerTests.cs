@@ -39,9 +39,9 @@ namespace CrawlTests
             {
                 Create<InstallCrawlDB>(package, "dbname", "Crawl'Test]DB", "server", "127.0.0.1", "user", "sa", "pwd", "p&w\"d\\").Install(new Hashtable());
 
-                Assert.Contains("database=Crawl&apos;Test]DB;user id=sa;password=p&amp;w&quot;d\\;", File.ReadAllText(ConfigFile));
+                Assert.Contains("database=&quot;Crawl&apos;Test]DB&quot;;user id=sa;password=&apos;p&amp;w&quot;d\\&apos;;", File.ReadAllText(ConfigFile));
                 string connection = Utility.GetParameterString(Environment.SystemDirectory, "//server[@type=\"dest\"]", "cnnstring");
-                Assert.Equal("server=127.0.0.1;database=Crawl'Test]DB;user id=sa;password=p&w\"d\\;Pooling=true;Max Pool Size=500;", connection);
+                Assert.Equal("server=127.0.0.1;database=\"Crawl'Test]DB\";user id=sa;password='p&w\"d\\';Pooling=true;Max Pool Size=500;", connection);
                 using (SqlConnection database = new SqlConnection(connection))
                 {
                     database.Open();
@@ -50,6 +50,24 @@ namespace CrawlTests
                         Assert.Equal(0L, new SqlCommand("select count(*) from " + table, database).ExecuteScalar());
                     }
                 }
+                Assert.False(File.Exists(Path.Combine(package, "crawldbinst.sql")));
+            }
+            finally
+            {
+                File.WriteAllText(ConfigFile, startConfig);
+            }
+        }
+
+        [Fact]
+        public void InstallCrawlDB_FailsWhenTheRestoreFails()
+        {
+            string package = Host.FreshPackage();
+            File.Delete(Path.Combine(package, "CrawlConfigDB.dat"));
+            string startConfig = File.ReadAllText(ConfigFile);
+            try
+            {
+                Assert.Throws<InstallException>(() => Create<InstallCrawlDB>(package, "dbname", "CrawlFailDB", "server", "127.0.0.1", "user", "sa", "pwd", "crawl").Install(new Hashtable()));
+
                 Assert.False(File.Exists(Path.Combine(package, "crawldbinst.sql")));
             }
             finally

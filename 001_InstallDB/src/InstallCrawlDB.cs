@@ -6,6 +6,7 @@ using System.Configuration.Install;
 using System.Collections;
 using System.ComponentModel;
 using System.IO;
+using System.Data.Common;
 using System.Windows.Forms;
 namespace InstallDB
 {
@@ -27,13 +28,14 @@ namespace InstallDB
         public override  void  Install(  IDictionary  savedState)
         {
             base.Install(savedState);
-            // When InstallDB returns false, Uninstall only deletes the script; execution then
-            // falls through to the same delete below.
+            // When InstallDB returns false, Uninstall deletes the script and the install fails, so
+            // the installer host reports it and rolls back.
             bool curbs = InstallDB();
             //删除掉文件
             if (!curbs)
             {
                 Uninstall(savedState);
+                throw new InstallException("The crawl database could not be installed.");
             }
             string sPath, sPath2;
             // targetdir is normalized to end in a backslash before file names are appended; the
@@ -94,16 +96,21 @@ namespace InstallDB
 
                 System.Diagnostics.Process sc = new System.Diagnostics.Process();
                 sc.StartInfo.FileName =  "osql.exe";
-                sc.StartInfo.Arguments = string.Format(" -U {0} -P {1} -S {2} -i {3}", QuoteArgument(Context.Parameters["user"].ToString()), QuoteArgument(Context.Parameters["pwd"].ToString()), QuoteArgument(Context.Parameters["server"].ToString()), QuoteArgument(sqlPath));
+                sc.StartInfo.Arguments = string.Format(" -b -U {0} -P {1} -S {2} -i {3}", QuoteArgument(Context.Parameters["user"].ToString()), QuoteArgument(Context.Parameters["pwd"].ToString()), QuoteArgument(Context.Parameters["server"].ToString()), QuoteArgument(sqlPath));
                 sc.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
 
 
 
                 sc.Start();
-                // osql runs hidden, and only a failure to start or to wait throws; a script error
-                // inside osql still counts as success.
+                // osql runs hidden; with -b it exits with a non-zero code after a failed login or
+                // a script error, and that fails the install.
                 sc.WaitForExit();
+                int exitCode = sc.ExitCode;
                 sc.Close();
+                if (exitCode != 0)
+                {
+                    throw new InstallException(string.Format("osql.exe exited with code {0}.", exitCode));
+                }
 
                 // The script is deleted right after use because it was generated from the entered
                 // database name and install path.
@@ -117,7 +124,8 @@ namespace InstallDB
             }
             catch( Exception e)
             {
-                MessageBox.Show(e.ToString());
+                // Written to the install log; no message box, so an unattended install does not wait.
+                Context.LogMessage(e.ToString());
                 return false; 
             }
 
@@ -195,9 +203,15 @@ namespace InstallDB
 
                 sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
                 sb.Append("<root>");
-                // Each value is XML-escaped because the connection string sits inside an
+                // Each value is quoted as the connection string rules need (a ; or = in the password
+                // puts it in quotes), then the whole is XML-escaped because it sits inside an
                 // attribute; a & in the password is written as &amp;.
-                sb.Append("<server type=\"dest\" " + "cnnstring=\"server=" + System.Security.SecurityElement.Escape(Context.Parameters["server"].ToString()) + ";database=" + System.Security.SecurityElement.Escape(dbName) + ";user id=" + System.Security.SecurityElement.Escape(Context.Parameters["user"].ToString()) + ";password=" + System.Security.SecurityElement.Escape(Context.Parameters["pwd"].ToString()) + ";Pooling=true;Max Pool Size=500;" + "\">");
+                StringBuilder cnn = new StringBuilder();
+                DbConnectionStringBuilder.AppendKeyValuePair(cnn, "server", Context.Parameters["server"].ToString());
+                DbConnectionStringBuilder.AppendKeyValuePair(cnn, "database", dbName);
+                DbConnectionStringBuilder.AppendKeyValuePair(cnn, "user id", Context.Parameters["user"].ToString());
+                DbConnectionStringBuilder.AppendKeyValuePair(cnn, "password", Context.Parameters["pwd"].ToString());
+                sb.Append("<server type=\"dest\" " + "cnnstring=\"" + System.Security.SecurityElement.Escape(cnn.ToString()) + ";Pooling=true;Max Pool Size=500;" + "\">");
                 sb.Append("</server>");
                 sb.Append("</root>");
 
@@ -207,7 +221,10 @@ namespace InstallDB
                 STR.Write(sb.ToString());
                 STR.Close();
             }
-            catch { }
+            catch (Exception e)
+            {
+                throw new InstallException("The install script or crawlconfig.xml could not be written.", e);
+            }
            
             
         }

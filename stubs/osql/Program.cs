@@ -8,8 +8,8 @@ using System.Text.RegularExpressions;
 namespace osql
 {
     /// <summary>
-    /// osql -U user -P password -S server -i file: prints each error message, and exits with 1
-    /// when there was one.
+    /// osql [-b] -U user -P password -S server -i file: prints each error message. It exits with 1
+    /// when the login fails, and with -b at the first batch that fails; else with 0.
     /// </summary>
     public class Program
     {
@@ -18,9 +18,18 @@ namespace osql
             SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder();
             builder.Pooling = false;
             string file = null;
-            for (int i = 0; i + 1 < args.Length; i += 2)
+            bool abortOnError = false, complete = true;
+            for (int i = 0; i < args.Length; i += 2)
             {
-                switch (args[i])
+                // -b stands alone; every other option is followed by its value.
+                if (args[i] == "-b")
+                {
+                    abortOnError = true;
+                    i--;
+                    continue;
+                }
+                complete = i + 1 < args.Length;
+                switch (complete ? args[i] : "")
                 {
                     case "-U":
                         builder.UserID = args[i + 1];
@@ -36,9 +45,9 @@ namespace osql
                         break;
                 }
             }
-            if (file == null || args.Length % 2 != 0)
+            if (file == null || !complete)
             {
-                Console.Error.WriteLine("usage: osql -U user -P password -S server -i file");
+                Console.Error.WriteLine("usage: osql [-b] -U user -P password -S server -i file");
                 return 1;
             }
 
@@ -61,7 +70,10 @@ namespace osql
                         catch (SqlException e)
                         {
                             PrintErrors(e);
-                            exitCode = 1;
+                            if (abortOnError)
+                            {
+                                return 1;
+                            }
                         }
                     }
                 }
