@@ -92,17 +92,26 @@ namespace CrawlTests
         {
             string package = Host.FreshPackage();
             string programFiles = Host.FreshProgramFiles();
-            Environment.SetEnvironmentVariable("ProgramFiles", programFiles);
+            // A 32-bit installer on 64-bit Windows: ProgramFiles is the x86 folder.
+            Environment.SetEnvironmentVariable("ProgramFiles", programFiles + " (x86)");
+            Environment.SetEnvironmentVariable("ProgramW6432", programFiles);
             XmlDocument original = new XmlDocument();
             original.Load(programFiles + TrustFile);
 
-            Create<InstallWebPart.InstallWebPart>(package).Install(new Hashtable());
+            try
+            {
+                Create<InstallWebPart.InstallWebPart>(package).Install(new Hashtable());
+                Create<InstallWebPart.InstallWebPart>(package).Install(new Hashtable());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ProgramW6432", null);
+            }
+
+            Assert.True(File.Exists(Path.Combine(package, "wppacks", "crawlwebpart.cab")));
             XmlDocument backup = new XmlDocument();
             backup.Load(programFiles + TrustFile + ".bak");
             Assert.Equal(original.OuterXml, backup.OuterXml);
-            Create<InstallWebPart.InstallWebPart>(package).Install(new Hashtable());
-
-            Assert.True(File.Exists(Path.Combine(package, "wppacks", "crawlwebpart.cab")));
             XmlDocument trust = new XmlDocument();
             trust.Load(programFiles + TrustFile);
             foreach (string name in new string[] { "SqlClientPermission", "FileIOPermission", "SharePointPermission" })
@@ -110,11 +119,33 @@ namespace CrawlTests
                 Assert.Equal(1, trust.SelectNodes("//SecurityClasses/SecurityClass[@Name='" + name + "']").Count);
                 Assert.Equal(1, trust.SelectNodes("//PermissionSet[@Name='SPRestricted']/IPermission[@class='" + name + "']").Count);
             }
+            XmlElement fileAccess = (XmlElement)trust.SelectSingleNode("//IPermission[@class='FileIOPermission']");
+            Assert.Equal(ConfigFile + "|" + Environment.SystemDirectory + "|", fileAccess.GetAttribute("Read") + "|" + fileAccess.GetAttribute("PathDiscovery") + "|" + fileAccess.GetAttribute("Unrestricted"));
             string layouts = programFiles + "/Common Files/Microsoft Shared/web server extensions/12/TEMPLATE/LAYOUTS/";
             foreach (string page in new string[] { "CrawlConfig.aspx", "CrawlConfigAdd.aspx", "CrawlConfigEdit.aspx", "CrawledLog.aspx" })
             {
                 Assert.True(File.Exists(layouts + page), page);
             }
+        }
+
+        [Fact]
+        public void InstallWebPart_FailureRemovesPackAndRestoresConfig()
+        {
+            string package = Host.FreshPackage();
+            string programFiles = Host.FreshProgramFiles();
+            Environment.SetEnvironmentVariable("ProgramFiles", programFiles);
+            XmlDocument original = new XmlDocument();
+            original.Load(programFiles + TrustFile);
+            // A file where the LAYOUTS folder is to be: the install fails after the config is saved.
+            Directory.CreateDirectory(programFiles + "/Common Files/Microsoft Shared/web server extensions/12/TEMPLATE");
+            File.WriteAllText(programFiles + "/Common Files/Microsoft Shared/web server extensions/12/TEMPLATE/LAYOUTS", "");
+
+            Assert.Throws<InstallException>(() => Create<InstallWebPart.InstallWebPart>(package).Install(new Hashtable()));
+
+            Assert.False(File.Exists(Path.Combine(package, "wppacks", "crawlwebpart.cab")));
+            XmlDocument trust = new XmlDocument();
+            trust.Load(programFiles + TrustFile);
+            Assert.Equal(original.OuterXml, trust.OuterXml);
         }
 
         [Fact]

@@ -46,9 +46,12 @@ namespace InstallWebPart
 			//if it does not rollback the installation process to get going again
 			if (!InstallCrawlNetWebPart())
 			{
-				// Removing the package here does not restore the config file from its .bak, and
-				// the failure is not rethrown, so the installer still reports success.
+				// Removes the package, puts the config file back from its .bak and fails the
+				// install, so the installer host reports it.
 				Uninstall(savedState);
+				string trustConfig = (System.Environment.GetEnvironmentVariable("ProgramW6432") ?? System.Environment.GetEnvironmentVariable("ProgramFiles")) + "\\Common Files\\Microsoft Shared\\web server extensions\\12\\CONFIG\\wss_minimaltrust.config";
+				if (File.Exists(trustConfig + ".bak")) File.Copy(trustConfig + ".bak", trustConfig, true);
+				throw new InstallException("The crawl web part pack could not be installed.");
 			}
 		}
 		#endregion
@@ -93,9 +96,8 @@ namespace InstallWebPart
 		#endregion
 		#region InstallCrawlNetWebPart method
 		/// <summary>
-		/// Returns false instead of throwing so Install can remove the package; any failure after
-		/// the package is added leaves earlier steps in place, including a partly written config
-		/// only if the save itself failed.
+		/// Returns false instead of throwing so Install can remove the package and put the config
+		/// back from its .bak.
 		/// </summary>
 		private bool InstallCrawlNetWebPart()
 		{
@@ -124,8 +126,8 @@ namespace InstallWebPart
 				//wait for it to finish
 				p.WaitForExit();
 				
-				// The exit code of STSADM.EXE is never read, so a failed addwppack is not detected
-				// here and the config changes still go ahead.
+				// A failed addwppack stops here, before the config is changed.
+				if (p.ExitCode != 0) throw new InstallException("STSADM.EXE could not add crawlwebpart.cab.");
 				p.Close();
                 
 				//Open WSS_MinimalTrust.config
@@ -138,16 +140,17 @@ namespace InstallWebPart
 				XmlAttribute xmlatt;
 
 				// ProgramFiles points to the folder matching the bitness of this process, so a
-				// 32-bit installer on a 64-bit machine resolves the x86 folder rather than the one
-				// holding the server's config.
-				string progFiles = System.Environment.GetEnvironmentVariable("ProgramFiles");
+				// 32-bit installer on a 64-bit machine would find the x86 folder; ProgramW6432, set
+				// on 64-bit Windows, names the one holding the server's config.
+				string progFiles = System.Environment.GetEnvironmentVariable("ProgramW6432") ?? System.Environment.GetEnvironmentVariable("ProgramFiles");
 
 				xmld.Load(progFiles + "\\Common Files\\Microsoft Shared\\web server extensions\\12\\CONFIG\\wss_minimaltrust.config");
-				xmld.Save(progFiles + "\\Common Files\\Microsoft Shared\\web server extensions\\12\\CONFIG\\wss_minimaltrust.config" + ".bak");
+				if (!File.Exists(progFiles + "\\Common Files\\Microsoft Shared\\web server extensions\\12\\CONFIG\\wss_minimaltrust.config" + ".bak"))
+					xmld.Save(progFiles + "\\Common Files\\Microsoft Shared\\web server extensions\\12\\CONFIG\\wss_minimaltrust.config" + ".bak");
 
-				// The copy is taken before any permission is added, so the .bak always holds the
-				// file as it was before this run; running the installer again overwrites it with
-				// the already-modified version.
+				// The copy is taken before any permission is added and only by the first run, so
+				// the .bak holds the file as it was before the first install; running the installer
+				// again keeps it.
 				xmlnode = xmld.SelectSingleNode("//SecurityClass[@Name='SqlClientPermission']");	
 				
 				if(xmlnode == null)
@@ -211,10 +214,9 @@ namespace InstallWebPart
 					xmlnode = null;
 				}
 
-				// Each permission is added only when no IPermission of that class exists in any
-				// named permission set, so a class already granted in another set is not added to
-				// SPRestricted and repeated installs add no duplicates.
-				xmlnode = xmld.SelectSingleNode("//NamedPermissionSets/PermissionSet/IPermission[@class='SqlClientPermission']");	
+				// Each permission is added only when SPRestricted holds no IPermission of that class,
+				// so repeated installs add no duplicates.
+				xmlnode = xmld.SelectSingleNode("//NamedPermissionSets/PermissionSet[@Name='SPRestricted']/IPermission[@class='SqlClientPermission']");	
 				
 				if(xmlnode == null)
 				{
@@ -242,7 +244,7 @@ namespace InstallWebPart
 					xmlnode = null;
 				}
 
-				xmlnode = xmld.SelectSingleNode("//NamedPermissionSets/PermissionSet/IPermission[@class='SharePointPermission']");	
+				xmlnode = xmld.SelectSingleNode("//NamedPermissionSets/PermissionSet[@Name='SPRestricted']/IPermission[@class='SharePointPermission']");	
 				
 				if(xmlnode == null)
 				{
@@ -267,7 +269,7 @@ namespace InstallWebPart
 					xmlnode = null;
 				}
 
-				xmlnode = xmld.SelectSingleNode("//NamedPermissionSets/PermissionSet/IPermission[@class='FileIOPermission']");	
+				xmlnode = xmld.SelectSingleNode("//NamedPermissionSets/PermissionSet[@Name='SPRestricted']/IPermission[@class='FileIOPermission']");	
 				
 				if(xmlnode == null)
 				{
@@ -281,8 +283,14 @@ namespace InstallWebPart
 					xmlatt.Value = "1";
 					xmlelem.Attributes.Append(xmlatt);
 
-					xmlatt = xmld.CreateAttribute("Unrestricted");
-					xmlatt.Value = "True";
+					// Only what the web parts read: crawlconfig.xml in the system directory, which
+					// they find through Environment.SystemDirectory.
+					xmlatt = xmld.CreateAttribute("Read");
+					xmlatt.Value = System.Environment.SystemDirectory + "\\crawlconfig.xml";
+					xmlelem.Attributes.Append(xmlatt);
+
+					xmlatt = xmld.CreateAttribute("PathDiscovery");
+					xmlatt.Value = System.Environment.SystemDirectory;
 					xmlelem.Attributes.Append(xmlatt);
 
 					xmld.SelectSingleNode("//NamedPermissionSets/PermissionSet[@Name='SPRestricted']").AppendChild(xmlelem);
@@ -303,9 +311,8 @@ namespace InstallWebPart
 
 			catch(Exception any)
 			{
-				// The message box blocks the installer until dismissed, which stalls an unattended
-				// install.
-				MessageBox.Show(any.ToString());
+				// Written to the install log; no message box, so an unattended install does not wait.
+				Context.LogMessage(any.ToString());
 				return false;
 			}
 
