@@ -96,6 +96,12 @@ namespace CrawlTests
             Assert.Equal("/CrawlConfig.aspx", PostForm(url, typed, "Save"));
             AssertSaved(Rows("select * from Config where ID=@value", id).Rows[0], typed, "c.htm#####d.htm");
             Assert.Equal("untouched job", Rows("select * from Config where ID=@value", other).Rows[0]["ConfigName"]);
+
+            WebException missing = Assert.Throws<WebException>(() => Get("CrawlConfigEdit.aspx?configid=0&titleid=3"));
+            using (StreamReader error = new StreamReader(missing.Response.GetResponseStream()))
+            {
+                Assert.Contains("exceptionMessage\">The crawl job could not be loaded: ", error.ReadToEnd());
+            }
         }
 
         [Fact]

@@ -181,7 +181,7 @@ namespace CrawlSetting
         /// </summary>
         private void btCancle_Click(object sender, EventArgs e)
         {
-            string returnurl = Page.Request.UrlReferrer.AbsolutePath.ToLower();
+            string returnurl = (Page.Request.UrlReferrer ?? Page.Request.Url).AbsolutePath.ToLower();
             returnurl = returnurl.Replace("crawlconfigadd.aspx", "CrawlConfig.aspx");
             Page.Response.Redirect(returnurl);
         }
@@ -199,7 +199,7 @@ namespace CrawlSetting
             // Every new job starts in state 'Idle' with StateID 0, whatever the form holds.
             sql = sql + "@K_PostConfirmImage,@K_SubmitButton,@AjaxInterval,@LoadInterval,@Level,@SaveStyle,@SPSCrawlCacheFolder,@DisableLinks,'Idle',0)";
             // The connection stays open only for this one insert and is closed before the
-            // redirect.
+            // redirect, or when the insert fails.
             Connection.Open();
             SqlCommand cmd = new SqlCommand();
             cmd.Connection = Connection;
@@ -228,9 +228,15 @@ namespace CrawlSetting
             // "b.htm" on two lines are stored as "a.htm#####b.htm". Whatever reads this column has
             // to split on the same marker.
             cmd.Parameters.AddWithValue("@DisableLinks", tbDisableLinks.Text.Replace("\r\n", "#####"));
-            cmd.ExecuteNonQuery();
-            Connection.Close();
-            string returnurl = Page.Request.UrlReferrer.AbsolutePath.ToLower();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                Connection.Close();
+            }
+            string returnurl = (Page.Request.UrlReferrer ?? Page.Request.Url).AbsolutePath.ToLower();
             returnurl = returnurl.Replace("crawlconfigadd.aspx", "CrawlConfig.aspx");
             Page.Response.Redirect(returnurl);
         }

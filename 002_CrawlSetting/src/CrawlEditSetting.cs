@@ -180,13 +180,18 @@ namespace CrawlSetting
 
                 this.Connection.Close();
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
+                throw new System.Web.HttpException("The crawl job could not be loaded: " + e.Message);
+            }
+            finally
+            {
+                this.Connection.Close();
             }
         }
         private void btCancle_Click(object sender, EventArgs e)
         {
-            string strURL = this.Page.Request.UrlReferrer.AbsolutePath.ToLower();
+            string strURL = (this.Page.Request.UrlReferrer ?? this.Page.Request.Url).AbsolutePath.ToLower();
             strURL=strURL.Replace("crawlconfigedit.aspx","CrawlConfig.aspx");
             this.Page.Response.Redirect(strURL);
         }
@@ -231,9 +236,15 @@ namespace CrawlSetting
             command.Parameters.AddWithValue("@DisableLinks", this.tbDisableLinks.Text.Replace("\r\n", "#####"));
             command.Parameters.AddWithValue("@SPSCrawlCacheFolder", this.tbSPSCrawlCacheFolder.Text);
             command.Parameters.AddWithValue("@ID", strID ?? "");
-            command.ExecuteNonQuery();
-            this.Connection.Close();
-            string strURL = this.Page.Request.UrlReferrer.AbsolutePath.ToLower();
+            try
+            {
+                command.ExecuteNonQuery();
+            }
+            finally
+            {
+                this.Connection.Close();
+            }
+            string strURL = (this.Page.Request.UrlReferrer ?? this.Page.Request.Url).AbsolutePath.ToLower();
             strURL=strURL.Replace("crawlconfigedit.aspx","CrawlConfig.aspx");
             this.Page.Response.Redirect(strURL);
         }

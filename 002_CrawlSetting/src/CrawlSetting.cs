@@ -53,7 +53,8 @@ namespace CrawlSetting
             string crawlstate = Page.Request.QueryString["crawlstate"];
             string configId = Page.Request.QueryString["configid"];
             string sql;
-            if (configId == null || crawlstate == null)
+            // Only a user who may manage the site changes or deletes a job.
+            if (configId == null || crawlstate == null || !SPContext.Current.Web.DoesUserHavePermissions(SPBasePermissions.ManageWeb))
             {
                 return;
             }
@@ -83,8 +84,14 @@ namespace CrawlSetting
             else
             {
                 Cmd.CommandText = sql;
-                Cmd.ExecuteNonQuery();
-                Connection.Close();
+                try
+                {
+                    Cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    Connection.Close();
+                }
             }
         }
         protected override void CreateChildControls()
@@ -167,10 +174,11 @@ namespace CrawlSetting
             }
             catch (Exception)
             {
-                return;
+                throw;
             }
             finally
             {
+                Connection.Close();
                 Connection = null;
                 Adp = null;
             }

@@ -134,13 +134,14 @@ namespace CrawlSetting
             }
             catch (System.Exception)
             {
-                // On any database error the grid is left unbound and renders nothing, with no
-                // message.
-                return;
+                // A database error fails the page with its message, not an empty grid.
+                throw;
             }
             finally
             {
-                // Connection and adapter are dropped after the one query this instance runs.
+                // Connection and adapter are closed and dropped after the one query this instance
+                // runs.
+                Connection.Close();
                 Connection = null;
                 Adp = null;
             }
