@@ -177,8 +177,6 @@ namespace CrawlSetting
                 this.btCancle.Text=" Cancle ";
                 this.btCancle.Click+=new EventHandler(btCancle_Click);
                 this.Controls.Add(this.btCancle);
-
-                this.Connection.Close();
             }
             catch (System.Exception e)
             {

@@ -170,11 +170,6 @@ namespace CrawlSetting
                 Adp = new SqlDataAdapter(strSQL, Connection);
                 dsDataSet = new DataSet();
                 Adp.Fill(dsDataSet, "Configs");
-                Connection.Close();
-            }
-            catch (Exception)
-            {
-                throw;
             }
             finally
             {

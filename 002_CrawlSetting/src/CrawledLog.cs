@@ -129,18 +129,12 @@ namespace CrawlSetting
                 dsDataSet = new DataSet();
                 // The table name "Configs" must match the name read back when the view is built.
                 Adp.Fill(dsDataSet, "Configs");
-
-                Connection.Close();
-            }
-            catch (System.Exception)
-            {
-                // A database error fails the page with its message, not an empty grid.
-                throw;
             }
             finally
             {
-                // Connection and adapter are closed and dropped after the one query this instance
-                // runs.
+                // A database error fails the page with its message, not an empty grid; either way
+                // the connection and adapter are closed and dropped after the one query this
+                // instance runs.
                 Connection.Close();
                 Connection = null;
                 Adp = null;

@@ -49,7 +49,7 @@ namespace InstallWebPart
 				// Removes the package, puts the config file back from its .bak and fails the
 				// install, so the installer host reports it.
 				Uninstall(savedState);
-				string trustConfig = (System.Environment.GetEnvironmentVariable("ProgramW6432") ?? System.Environment.GetEnvironmentVariable("ProgramFiles")) + "\\Common Files\\Microsoft Shared\\web server extensions\\12\\CONFIG\\wss_minimaltrust.config";
+				string trustConfig = ProgramFilesFolder() + "\\Common Files\\Microsoft Shared\\web server extensions\\12\\CONFIG\\wss_minimaltrust.config";
 				if (File.Exists(trustConfig + ".bak")) File.Copy(trustConfig + ".bak", trustConfig, true);
 				throw new InstallException("The crawl web part pack could not be installed.");
 			}
@@ -139,10 +139,7 @@ namespace InstallWebPart
 				XmlElement xmlelem;
 				XmlAttribute xmlatt;
 
-				// ProgramFiles points to the folder matching the bitness of this process, so a
-				// 32-bit installer on a 64-bit machine would find the x86 folder; ProgramW6432, set
-				// on 64-bit Windows, names the one holding the server's config.
-				string progFiles = System.Environment.GetEnvironmentVariable("ProgramW6432") ?? System.Environment.GetEnvironmentVariable("ProgramFiles");
+				string progFiles = ProgramFilesFolder();
 
 				xmld.Load(progFiles + "\\Common Files\\Microsoft Shared\\web server extensions\\12\\CONFIG\\wss_minimaltrust.config");
 				if (!File.Exists(progFiles + "\\Common Files\\Microsoft Shared\\web server extensions\\12\\CONFIG\\wss_minimaltrust.config" + ".bak"))
@@ -316,6 +313,15 @@ namespace InstallWebPart
 				return false;
 			}
 
+		}
+		/// <summary>
+		/// The folder holding the server's config. ProgramFiles points to the folder matching the
+		/// bitness of this process, so a 32-bit installer on a 64-bit machine would find the x86
+		/// folder; ProgramW6432, set on 64-bit Windows, names the right one.
+		/// </summary>
+		private static string ProgramFilesFolder()
+		{
+			return System.Environment.GetEnvironmentVariable("ProgramW6432") ?? System.Environment.GetEnvironmentVariable("ProgramFiles");
 		}
 		/// <summary>
 		/// Copies a folder tree recursively, overwriting existing files; a missing source folder is
