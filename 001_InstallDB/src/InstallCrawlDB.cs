@@ -7,7 +7,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.IO;
 using System.Data.Common;
-using System.Windows.Forms;
 namespace InstallDB
 {
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Configuration.Install;
-using System.Windows.Forms;
 using System.Collections;
 using System.Xml;
 using System.Diagnostics;
