@@ -29,14 +29,14 @@ namespace InstallDB
             base.Install(savedState);
             // When InstallDB returns false, Uninstall deletes the script and the install fails, so
             // the installer host reports it and rolls back.
-            bool curbs = InstallDB();
+            bool installed = InstallDB();
             //删除掉文件
-            if (!curbs)
+            if (!installed)
             {
                 Uninstall(savedState);
                 throw new InstallException("The crawl database could not be installed.");
             }
-            string sPath, sPath2;
+            string sPath, sqlPath;
             // targetdir is normalized to end in a backslash before file names are appended; the
             // same step is repeated wherever this path is used.
             sPath = Context.Parameters["targetdir"].ToString();
@@ -44,9 +44,9 @@ namespace InstallDB
             if (!sPath.EndsWith("\\"))
                 sPath = sPath + "\\";
 
-            sPath2 = string.Format("{0}crawldbinst.sql", sPath);
+            sqlPath = string.Format("{0}crawldbinst.sql", sPath);
 
-            System.IO.FileInfo fi = new System.IO.FileInfo(sPath2);
+            System.IO.FileInfo fi = new System.IO.FileInfo(sqlPath);
 
             if (!fi.Exists)
             {
@@ -65,9 +65,9 @@ namespace InstallDB
             if (!sPath.EndsWith("\\"))
                 sPath = sPath + "\\";
 
-            string sPath2 = string.Format("{0}crawldbinst.sql", sPath);
+            string sqlPath = string.Format("{0}crawldbinst.sql", sPath);
 
-            System.IO.FileInfo fi = new System.IO.FileInfo(sPath2);
+            System.IO.FileInfo fi = new System.IO.FileInfo(sqlPath);
             
             if (!fi.Exists)
             {
@@ -83,8 +83,7 @@ namespace InstallDB
             //编写sql脚本
             try
             {
-                String sPath = "";
-                sPath = Context.Parameters["targetdir"].ToString();
+                String sPath = Context.Parameters["targetdir"].ToString();
                 if (!sPath.EndsWith("\\"))
                     sPath = sPath + "\\";
 
@@ -147,7 +146,7 @@ namespace InstallDB
         {
             StreamWriter STR;
 
-            string dbName = string.Format("{0}", Context.Parameters["dbname"].ToString());
+            string dbName = Context.Parameters["dbname"].ToString();
             string DBPath = Context.Parameters["targetdir"].ToString();
             if (!DBPath.EndsWith("\\"))
                 DBPath = DBPath + "\\";
