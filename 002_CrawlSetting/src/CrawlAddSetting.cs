@@ -74,8 +74,8 @@ namespace CrawlSetting
         /// </summary>
         public CrawlAddSetting():base()
         {
-            System.String installPath = System.Environment.SystemDirectory;
-            connectionStr = Utility.GetParameterString(installPath, "//server[@type=\"dest\"]", "cnnstring");
+            System.String fileDir = System.Environment.SystemDirectory;
+            connectionStr = Utility.GetParameterString(fileDir, "//server[@type=\"dest\"]", "cnnstring");
             Connection = new SqlConnection(connectionStr);
 
             // No title bar or border, so the form fills the page it sits on.

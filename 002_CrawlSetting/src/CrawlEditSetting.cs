@@ -64,8 +64,8 @@ namespace CrawlSetting
 
         public CrawlEditSetting()
         {
-            string configFile = Environment.SystemDirectory;
-            connectionStr = Utility.GetParameterString(configFile, @"//server[@type=""dest""]", "cnnstring");
+            string fileDir = Environment.SystemDirectory;
+            connectionStr = Utility.GetParameterString(fileDir, @"//server[@type=""dest""]", "cnnstring");
             this.Connection = new SqlConnection(connectionStr);
             ChromeType = PartChromeType.None;
         }
@@ -73,7 +73,6 @@ namespace CrawlSetting
         protected override void CreateChildControls()
         {
             string strID=this.Page.Request.QueryString["configid"];
-            DataSet myDataSet = new DataSet();
             try
             {
                 this.Connection.Open(); 

@@ -146,12 +146,12 @@ namespace CrawlSetting
             menuTemplate.Controls.Add(DeleteMenuItem);
             this.Controls.Add(menuTemplate);
             spgd.Columns.Add(ConfigName);
-            SPBoundField Name = new SPBoundField();
-            Name.DataField = "StateName";
-            Name.HeaderText = "Status";
-            Name.ItemStyle.HorizontalAlign = HorizontalAlign.Left;
-            Name.ItemStyle.VerticalAlign = VerticalAlign.Middle;
-            spgd.Columns.Add(Name);
+            SPBoundField StateName = new SPBoundField();
+            StateName.DataField = "StateName";
+            StateName.HeaderText = "Status";
+            StateName.ItemStyle.HorizontalAlign = HorizontalAlign.Left;
+            StateName.ItemStyle.VerticalAlign = VerticalAlign.Middle;
+            spgd.Columns.Add(StateName);
             this.Controls.Add(spgd);
         }
 
@@ -161,7 +161,6 @@ namespace CrawlSetting
         }
         private void BindGrid()
         {
-            DataSet ds = new DataSet();
             string strSQL;
             try
             {

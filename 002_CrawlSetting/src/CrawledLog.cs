@@ -58,8 +58,8 @@ namespace CrawlSetting
         /// </summary>
         public CrawledLog() : base()
         {
-            System.String installPath = System.Environment.SystemDirectory;
-            connectionStr = Utility.GetParameterString(installPath, "//server[@type=\"dest\"]", "cnnstring");
+            System.String fileDir = System.Environment.SystemDirectory;
+            connectionStr = Utility.GetParameterString(fileDir, "//server[@type=\"dest\"]", "cnnstring");
             Connection = new SqlConnection(connectionStr);
             this.ChromeType = System.Web.UI.WebControls.WebParts.PartChromeType.None;
         }
@@ -115,7 +115,6 @@ namespace CrawlSetting
         }
         private void BindGrid()
         {
-            DataSet ds = new DataSet();
             string sql;
             try
             {
